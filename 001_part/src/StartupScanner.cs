@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using TalmeLin.Core.Hardware;
+using Microsoft.Win32;
+
+internal static partial class StartupScanner
+{
+	/// <summary>
+	/// Lazily yields shortcut files from the per-user then all-users startup folder; nothing is
+	/// read until the caller enumerates.
+	/// </summary>
+	public static IEnumerable<StartupEntry> EnumerateStartupEntries(string userProfile)
+	{
+		(Environment.SpecialFolder Folder, StartupOrigin Origin)[] factory = new (Environment.SpecialFolder Folder, StartupOrigin Origin)[]
+		{
+			(Environment.SpecialFolder.Startup, StartupOrigin.UserStartupFolder),
+			(Environment.SpecialFolder.CommonStartup, StartupOrigin.MachineStartupFolder)
+		};
+		foreach ((Environment.SpecialFolder Folder, StartupOrigin Origin) specialFolder in factory)
+		{
+			string folderPath = Environment.GetFolderPath(specialFolder.Folder);
+			// A folder that resolves to an empty path or does not exist is skipped rather than
+			// throwing, so the other folder is still scanned.
+			if (!(string.IsNullOrEmpty(folderPath) || !Directory.Exists(folderPath)))
+			{
+				foreach (string file in Directory.EnumerateFiles(folderPath))
+				{
+					string fileName = Path.GetFileName(file);
+					if (!StartupMapper.IsStartupFolderNoise(fileName))
+					{
+						// The path has the user profile replaced before it is stored, and the key
+						// combines a fixed label with the file name.
+						yield return new StartupEntry(fileName, StartupMapper.ReplaceProfile(file, userProfile), specialFolder.Origin, StartupScanner.BuildEntryKey(StringTable.Get(255347889), fileName), null);
+					}
+				}
+			}
+		}
+	}
+	public static IEnumerable<StartupEntry> EnumerateStartupEntriesWin32(string userProfile)
+	{
+		(RegistryKey RootKey, string SubKey, StartupOrigin Origin)[] factory = new (RegistryKey RootKey, string SubKey, StartupOrigin Origin)[]
+		{
+			(Registry.LocalMachine, StringTable.Get(255357751), StartupOrigin.Machine),
+			(Registry.LocalMachine, StringTable.Get(255347963), StartupOrigin.Machine),
+			(Registry.CurrentUser, StringTable.Get(255357751), StartupOrigin.User)
+		};
+		foreach ((RegistryKey, string, StartupOrigin) tuple in factory)
+		{
+			RegistryKey item = tuple.Item1;
+			string item2 = tuple.Item2;
+			StartupOrigin item3 = tuple.Item3;
+			// OpenSubKey returns null when the key is absent, so a missing Run key is skipped; the
+			// using disposes it after its values are yielded.
+			using (RegistryKey registryKey = item.OpenSubKey(item2))
+			{
+				if (!(registryKey is null))
+				{
+					string text = ((item3 == StartupOrigin.User) ? StringTable.Get(255347899) : StringTable.Get(255347899));
+					foreach (string text2 in registryKey.GetValueNames())
+					{
+						// Values that are not strings reach CleanCommand as null.
+						yield return new StartupEntry(text2, StartupMapper.CleanCommand(registryKey.GetValue(text2) as string, userProfile), item3, StartupScanner.BuildEntryKey(text, text2), null);
+					}
+				}
+			}
+		}
+	}
+}
