@@ -149,7 +149,7 @@ public static class CpuCatalog
             LaunchYear: launchYear,
             Tier: tier,
             Windows11Supported: win11,
-            ModelSummary: summary);
+            Basis: summary);
     }
 
     /// <summary>

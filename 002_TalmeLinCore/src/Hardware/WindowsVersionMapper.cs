@@ -36,19 +36,19 @@ public static class WindowsVersionMapper
         // labelled Windows 11 and keeps its ProductName unchanged.
         if (IsServer(info))
             return new WindowsRelease(WindowsServer, info.ProductName, info.EditionId,
-                info.DisplayVersion, build, info.Ubr, IsWindowsServer: true, IsWindows10Or11: false);
+                info.DisplayVersion, build, info.Ubr, IsServer: true, IsSupportedScope: false);
 
         var family = FamilyFromBuild(build);
 
         return new WindowsRelease(
             Family: family,
-            ProductName: CorrectedName(info.ProductName, family),
+            DisplayName: CorrectedName(info.ProductName, family),
             EditionId: info.EditionId,
             DisplayVersion: info.DisplayVersion,
             Build: build,
             Ubr: info.Ubr,
-            IsWindowsServer: false,
-            IsWindows10Or11: family is Windows10 or Windows11);
+            IsServer: false,
+            IsSupportedScope: family is Windows10 or Windows11);
     }
 
     /// <summary>

@@ -58,11 +58,11 @@ public static class WindowsLifecycle
         int warnDaysBeforeEnd = 90)
     {
         // Server is checked before the pre-Windows 10 and edition checks, so a server release is
-        // always NotAssessed, whatever its family.
+        // always OutOfScope, whatever its family.
         if (release.IsServer)
         {
             return new WindowsSupport(
-                SupportStatus.NotAssessed, null, null, EsuUnknown,
+                SupportStatus.OutOfScope, null, null, EsuUnknown,
                 "This tool does not cover Windows Server, so its support status is not assessed.");
         }
 

@@ -34,7 +34,7 @@ public sealed record PerformanceFacts
     /// Unknown support is the default, so a record built without a support check still prints a
     /// readable status instead of nothing.
     /// </summary>
-    public WindowsSupport Support { get; init; } = new(null, false, "Support status is unknown.");
+    public WindowsSupport Support { get; init; } = new(SupportStatus.Unknown, null, null, null, "Support status is unknown.");
 
     public ProcessorFacts Processor { get; init; } = new();
 
@@ -49,7 +49,7 @@ public sealed record PerformanceFacts
 
     public BatterySummary? Battery { get; init; }
 
-    public PowerSummary? Power { get; init; }
+    public PowerInfo? Power { get; init; }
 
     public SampleSummary? Sample { get; init; }
 
@@ -144,7 +144,7 @@ public sealed record PerformanceFacts
 
     /// <summary>True when <paramref name="id"/> was actually read, so a sourceless
     /// facts object reads as "not collected" rather than "nothing wrong".</summary>
-    public bool WasRead(string id) => StateOf(id) is SourceState.Read or SourceState.ReadEmpty;
+    public bool WasRead(string id) => StateOf(id) is SourceState.Collected or SourceState.Partial;
 
     public string? ReasonFor(string id)
     {

@@ -5,10 +5,10 @@ namespace TalmeLin.Core.Report;
 
 /// <summary>Static facts about the machine's processor.</summary>
 public sealed record ProcessorFacts(
-    string Name,
-    int? Cores,
-    int? LogicalProcessors,
-    int? MaxClockMhz,
+    string? Name = null,
+    int? Cores = null,
+    int? LogicalProcessors = null,
+    int? MaxClockMhz = null,
     int? LaunchYear = null,
     string? Tier = null,
     string? Generation = null);

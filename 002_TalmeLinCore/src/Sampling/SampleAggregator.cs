@@ -150,7 +150,7 @@ public static class SampleAggregator
             accumulator.Key.Pid,
             accumulator.FriendlyName,
             accumulator.ExecutablePath,
-            Instances: 1,
+            CopyCount: 1,
             CpuPct: cpuPct,
             PeakWorkingSetBytes: accumulator.PeakWorkingSet,
             IoBytes: accumulator.IoDelta,
@@ -184,7 +184,7 @@ public static class SampleAggregator
 
     private static IReadOnlyList<ProcessUsage> GroupByProgram(IReadOnlyList<ProcessUsage> rows)
     {
-        // Processes are merged by name, ignoring case. Pid is dropped and Instances holds the
+        // Processes are merged by name, ignoring case. Pid is dropped and CopyCount holds the
         // number of merged rows. CPU and I/O are sums. Memory is the sum of each process's own
         // peak, not a peak taken at a single moment.
         return rows.GroupBy(r => r.Name, StringComparer.OrdinalIgnoreCase)

@@ -36,6 +36,15 @@ public enum SendFailureKind
     /// <summary>Transport timeout in any phase (connect, proxy, header, request, or body).</summary>
     Timeout,
 
+    /// <summary>The sign-in service answered with a server error (HTTP 5xx) while fetching the token.</summary>
+    ServerError,
+
+    /// <summary>The sign-in service refused the token request with a status that is not a credential refusal.</summary>
+    TokenFailed,
+
+    /// <summary>The sign-in service answered success, but its body carried no access token.</summary>
+    InvalidTokenResponse,
+
     /// <summary>
     /// A non-HTTP failure with no subtype recorded — reached exclusively from the senders'
     /// catch-all. Treated as local, like every non-brick kind.
