@@ -84,7 +84,7 @@ internal sealed partial class GraphMailSender
         }
         catch (HttpRequestException exception)
         {
-            return SendOutcome.Fail(SendFailureKind.Network, exception.Message);
+            return SendOutcome.Fail(SendFailureKind.NoNetwork, exception.Message);
         }
         catch (TaskCanceledException) when (!cancellationToken.IsCancellationRequested)
         {

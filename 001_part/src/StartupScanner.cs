@@ -14,8 +14,8 @@ internal static partial class StartupScanner
 	{
 		(Environment.SpecialFolder Folder, StartupOrigin Origin)[] factory = new (Environment.SpecialFolder Folder, StartupOrigin Origin)[]
 		{
-			(Environment.SpecialFolder.Startup, StartupOrigin.UserStartupFolder),
-			(Environment.SpecialFolder.CommonStartup, StartupOrigin.MachineStartupFolder)
+			(Environment.SpecialFolder.Startup, StartupOrigin.StartupFolderUser),
+			(Environment.SpecialFolder.CommonStartup, StartupOrigin.StartupFolderMachine)
 		};
 		foreach ((Environment.SpecialFolder Folder, StartupOrigin Origin) specialFolder in factory)
 		{
@@ -41,9 +41,9 @@ internal static partial class StartupScanner
 	{
 		(RegistryKey RootKey, string SubKey, StartupOrigin Origin)[] factory = new (RegistryKey RootKey, string SubKey, StartupOrigin Origin)[]
 		{
-			(Registry.LocalMachine, StringTable.Get(255357751), StartupOrigin.Machine),
-			(Registry.LocalMachine, StringTable.Get(255347963), StartupOrigin.Machine),
-			(Registry.CurrentUser, StringTable.Get(255357751), StartupOrigin.User)
+			(Registry.LocalMachine, StringTable.Get(255357751), StartupOrigin.RunKeyMachine),
+			(Registry.LocalMachine, StringTable.Get(255347963), StartupOrigin.RunKeyMachine),
+			(Registry.CurrentUser, StringTable.Get(255357751), StartupOrigin.RunKeyUser)
 		};
 		foreach ((RegistryKey, string, StartupOrigin) tuple in factory)
 		{
@@ -56,7 +56,7 @@ internal static partial class StartupScanner
 			{
 				if (!(registryKey is null))
 				{
-					string text = ((item3 == StartupOrigin.User) ? StringTable.Get(255347899) : StringTable.Get(255347899));
+					string text = ((item3 == StartupOrigin.RunKeyUser) ? StringTable.Get(255347899) : StringTable.Get(255347899));
 					foreach (string text2 in registryKey.GetValueNames())
 					{
 						// Values that are not strings reach CleanCommand as null.
