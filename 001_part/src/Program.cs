@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using TalmeLin.Core.Envelope;
@@ -53,7 +54,8 @@ internal static class Program
         string htmlPath = Path.Combine(Environment.CurrentDirectory, envelope.ReportId + ".html");
         string jsonPath = Path.Combine(Environment.CurrentDirectory, envelope.ReportId + ".json");
         File.WriteAllText(htmlPath, HtmlReport.Write(report));
-        File.WriteAllText(jsonPath, JsonReport.Write(report));
+        string json = JsonReport.Write(report);
+        File.WriteAllText(jsonPath, json);
         Report(new ProgressUpdate("save", $"Saved {htmlPath} and {jsonPath}.", 70));
         Console.WriteLine(EmailBody.Text(report));
 
@@ -61,7 +63,7 @@ internal static class Program
         SendOutcome outcome;
         try
         {
-            IReadOnlyList<MailAttachment> attachments = [new MailAttachment(Path.GetFileName(jsonPath), "application/json", File.ReadAllBytes(jsonPath))];
+            IReadOnlyList<MailAttachment> attachments = [new MailAttachment(Path.GetFileName(jsonPath), "application/json", Encoding.UTF8.GetBytes(json))];
             outcome = await GraphMailSender.SendAsync(report.EmailSubject(), EmailBody.Html(report), attachments, CancellationToken.None);
         }
         catch (Exception exception)
