@@ -169,9 +169,9 @@ public static class MemoryMapper
             : null;
 
         // The speed that matters is the one actually being driven now; the
-        // rating is only a fallback for firmware that doesn't report it.
+        // rating is only a fallback for firmware that doesn't report it (null, or SMBIOS's 0).
         int[] speeds = present
-            .Select(m => m.ConfiguredSpeedMhz ?? m.SpeedMhz)
+            .Select(m => m.ConfiguredSpeedMhz is > 0 ? m.ConfiguredSpeedMhz : m.SpeedMhz)
             .Where(s => s is > 0)
             .Select(s => s!.Value)
             .Distinct()
