@@ -12,17 +12,17 @@ internal static partial class StartupScanner
 	/// </summary>
 	public static IEnumerable<StartupEntry> EnumerateStartupEntries(string userProfile)
 	{
-		(Environment.SpecialFolder Folder, StartupOrigin Origin)[] factory = new (Environment.SpecialFolder Folder, StartupOrigin Origin)[]
+		(Environment.SpecialFolder Folder, StartupOrigin Origin)[] folders = new (Environment.SpecialFolder Folder, StartupOrigin Origin)[]
 		{
 			(Environment.SpecialFolder.Startup, StartupOrigin.StartupFolderUser),
 			(Environment.SpecialFolder.CommonStartup, StartupOrigin.StartupFolderMachine)
 		};
-		foreach ((Environment.SpecialFolder Folder, StartupOrigin Origin) specialFolder in factory)
+		foreach ((Environment.SpecialFolder Folder, StartupOrigin Origin) specialFolder in folders)
 		{
 			string folderPath = Environment.GetFolderPath(specialFolder.Folder);
 			// A folder that resolves to an empty path or does not exist is skipped rather than
 			// throwing, so the other folder is still scanned.
-			if (!(string.IsNullOrEmpty(folderPath) || !Directory.Exists(folderPath)))
+			if (!string.IsNullOrEmpty(folderPath) && Directory.Exists(folderPath))
 			{
 				foreach (string file in Directory.EnumerateFiles(folderPath))
 				{
@@ -31,7 +31,7 @@ internal static partial class StartupScanner
 					{
 						// The path has the user profile replaced before it is stored, and the key
 						// combines a fixed label with the file name.
-						yield return new StartupEntry(fileName, StartupMapper.ReplaceProfile(file, userProfile), specialFolder.Origin, StartupScanner.BuildEntryKey(StringTable.Get(255347889), fileName), null);
+						yield return new StartupEntry(fileName, StartupMapper.ReplaceProfile(file, userProfile), specialFolder.Origin, BuildEntryKey(StringTable.Get(255347889), fileName), null);
 					}
 				}
 			}
@@ -39,28 +39,25 @@ internal static partial class StartupScanner
 	}
 	public static IEnumerable<StartupEntry> EnumerateStartupEntriesWin32(string userProfile)
 	{
-		(RegistryKey RootKey, string SubKey, StartupOrigin Origin)[] factory = new (RegistryKey RootKey, string SubKey, StartupOrigin Origin)[]
+		(RegistryKey RootKey, string SubKey, StartupOrigin Origin)[] runKeys = new (RegistryKey RootKey, string SubKey, StartupOrigin Origin)[]
 		{
 			(Registry.LocalMachine, StringTable.Get(255357751), StartupOrigin.RunKeyMachine),
 			(Registry.LocalMachine, StringTable.Get(255347963), StartupOrigin.RunKeyMachine),
 			(Registry.CurrentUser, StringTable.Get(255357751), StartupOrigin.RunKeyUser)
 		};
-		foreach ((RegistryKey, string, StartupOrigin) tuple in factory)
+		foreach ((RegistryKey rootKey, string subKey, StartupOrigin origin) in runKeys)
 		{
-			RegistryKey item = tuple.Item1;
-			string item2 = tuple.Item2;
-			StartupOrigin item3 = tuple.Item3;
 			// OpenSubKey returns null when the key is absent, so a missing Run key is skipped; the
 			// using disposes it after its values are yielded.
-			using (RegistryKey registryKey = item.OpenSubKey(item2))
+			using (RegistryKey registryKey = rootKey.OpenSubKey(subKey))
 			{
-				if (!(registryKey is null))
+				if (registryKey is not null)
 				{
-					string text = ((item3 == StartupOrigin.RunKeyUser) ? StringTable.Get(255347899) : StringTable.Get(255347899));
-					foreach (string text2 in registryKey.GetValueNames())
+					string label = StringTable.Get(255347899);
+					foreach (string valueName in registryKey.GetValueNames())
 					{
 						// Values that are not strings reach CleanCommand as null.
-						yield return new StartupEntry(text2, StartupMapper.CleanCommand(registryKey.GetValue(text2) as string, userProfile), item3, StartupScanner.BuildEntryKey(text, text2), null);
+						yield return new StartupEntry(valueName, StartupMapper.CleanCommand(registryKey.GetValue(valueName) as string, userProfile), origin, BuildEntryKey(label, valueName), null);
 					}
 				}
 			}
