@@ -1,3 +1,5 @@
+using TalmeLin.Core.Launch;
+
 namespace TalmeLin.Core.Envelope;
 
 /// <summary>
@@ -64,7 +66,7 @@ public sealed record EnvelopeInputs
     /// How far back event-log analysis looked, in days; <c>0</c> disables the Events
     /// sub-section. Defaults to the brick's historical 30-day window.
     /// </summary>
-    public int LookbackDays { get; init; } = 30;
+    public int LookbackDays { get; init; } = LaunchOptions.DefaultLookbackDays;
 
     /// <summary>
     /// The client note as the client typed it (e.g. "Jane Doe, Acme"), or null when the

@@ -91,10 +91,10 @@ public static class WindowsLifecycle
         // it is conclusively old. Do not hide that behind a shrug.
         if (entry is null)
         {
-            // Takes every positive catalog build for this family. DefaultIfEmpty leaves one zero
-            // entry when there are none, so Min() yields 0 rather than throwing on an empty
-            // sequence. No real build is below 0, so the Ended branch is not taken then.
-            var oldestColdKnown = Loaded.Value.Releases
+            // Takes every positive catalog build for this family. DefaultIfEmpty leaves one null
+            // entry when there are none, so Min() yields null rather than throwing on an empty
+            // sequence, and the Ended branch is not taken then.
+            var knownBuilds = Loaded.Value.Releases
                 .Where(r => string.Equals(r.Family, release.Family, StringComparison.OrdinalIgnoreCase))
                 .Select(r => r.Build)
                 .Where(b => b > 0)
@@ -104,7 +104,7 @@ public static class WindowsLifecycle
             // support. A missing build, or one at or above the floor that still matched no entry,
             // falls through to Unknown.
             if (release.Build is { } build
-                && oldestColdKnown.Min() is { } floor
+                && knownBuilds.Min() is { } floor
                 && build < floor)
             {
                 return new WindowsSupport(

@@ -73,21 +73,21 @@ public static class ClientFacts {
     public static IReadOnlyList<ClientFact> About(PerformanceFacts facts) {
         var lines = new List<ClientFact>();
 
-        var w = facts.Windows;
-        if (w is not null) {
+        var windows = facts.Windows;
+        if (windows is not null) {
             // DisplayVersion is added only when it has visible text, giving for example "Windows
             // 11 Pro, version 23H2".
-            var windowsValue = w.DisplayName ?? w.Family;
-            if (!string.IsNullOrWhiteSpace(w.DisplayVersion)) {
-                windowsValue += $", version {w.DisplayVersion}";
+            var windowsValue = windows.DisplayName ?? windows.Family;
+            if (!string.IsNullOrWhiteSpace(windows.DisplayVersion)) {
+                windowsValue += $", version {windows.DisplayVersion}";
             }
             lines.Add(new ClientFact("Windows", windowsValue));
 
             // The support line needs both a known status of Supported or Ended and a last day; any
             // other status, or a missing day, leaves the line out.
-            if (facts.Support is { Status: SupportStatus.Supported or SupportStatus.Ended } sw && sw.LastSupportedDay is { } lastDay) {
+            if (facts.Support is { Status: SupportStatus.Supported or SupportStatus.Ended } support && support.LastSupportedDay is { } lastDay) {
                 // Past tense for Ended, present for Supported.
-                var ended = facts.Support.Status == SupportStatus.Ended;
+                var ended = support.Status == SupportStatus.Ended;
                 // The date uses the invariant culture, so the month name is always English
                 // whatever the PC's locale.
                 lines.Add(new ClientFact("Windows support", $"Microsoft's standard support for this version {(ended ? "ended" : "ends")} on {lastDay.ToString("MMMM d, yyyy", CultureInfo.InvariantCulture)}."));
@@ -151,7 +151,7 @@ public static class ClientFacts {
 
         // Free space on the drive Windows is on, straight off its own volume record.
         if (facts.SystemVolume is { TotalBytes: > 0 and var volumeTotal, FreeBytes: { } volumeFree }) {
-            lines.Add(new ClientFact("Space on the main drive", Gb(volumeFree) + " free of " + Gb(facts.SystemVolume.TotalBytes!.Value)));
+            lines.Add(new ClientFact("Space on the main drive", Gb(volumeFree) + " free of " + Gb(volumeTotal)));
         }
 
         // A battery is always reported when present; without a health figure the second wording

@@ -38,7 +38,6 @@ public static class JsonReport
     {
         var facts = report.Facts;
         var sample = facts.Sample;
-        var env = report.Envelope;
 
         // Versions of the observation, Windows lifecycle and CPU tables, so a reader can tell
         // which data produced the results.
@@ -123,9 +122,6 @@ public static class JsonReport
             format = v.Format,
             is_system_drive = v.IsSystemDrive,
         });
-
-        var batterySummary = facts.Battery;
-        var powerSummary = facts.Power;
 
         var firmware = new
         {
@@ -255,15 +251,15 @@ public static class JsonReport
         // file.
         var document = new
         {
-            envelope = env,
+            envelope = report.Envelope,
             catalog,
             windows,
             processor,
             memory,
             disks,
             volumes,
-            battery = batterySummary,
-            power = powerSummary,
+            battery = facts.Battery,
+            power = facts.Power,
             firmware,
             timeline,
             startup,

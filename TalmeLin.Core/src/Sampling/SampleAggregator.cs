@@ -173,13 +173,12 @@ public static class SampleAggregator
     {
         ProcessUsage[] rows = accumulators.Select(a => ToUsage(a, elapsedSeconds, options)).ToArray();
         IReadOnlyList<ProcessUsage> byProgram = GroupByProgram(rows);
-        IReadOnlyList<BusiestLists> lists =
+        return
         [
             new BusiestLists(UsageResource.Cpu, Top(rows, UsageResource.Cpu, options.TopCount), Top(byProgram, UsageResource.Cpu, options.TopCount)),
             new BusiestLists(UsageResource.Memory, Top(rows, UsageResource.Memory, options.TopCount), Top(byProgram, UsageResource.Memory, options.TopCount)),
             new BusiestLists(UsageResource.Io, Top(rows, UsageResource.Io, options.TopCount), Top(byProgram, UsageResource.Io, options.TopCount))
         ];
-        return lists;
     }
 
     private static IReadOnlyList<ProcessUsage> GroupByProgram(IReadOnlyList<ProcessUsage> rows)
