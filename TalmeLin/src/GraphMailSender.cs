@@ -72,7 +72,7 @@ internal sealed partial class GraphMailSender
                 {
                     // Waiting honours cancellation, so a cancelled wait ends the send with an
                     // exception.
-                    await Task.Delay(delay.GetValueOrDefault(), cancellationToken);
+                    await Task.Delay(delay.Value, cancellationToken);
                     continue;
                 }
 
