@@ -1,7 +1,7 @@
 namespace TalmeLin.Core.Hardware;
 
 /// <summary>
-/// Drive classification for the Section 2 drive table, independent of
+/// Drive classification for the report's drive table, independent of
 /// <see cref="Evidence.StorageClassifier"/>'s drive-letter patterns so the two can evolve separately.
 /// </summary>
 public enum DriveKind

@@ -1,7 +1,7 @@
 namespace TalmeLin.Core.Observations;
 
 /// <summary>
-/// Vendor support lifecycle for a Windows version, per 2026-07 CONTEXT-SHEET supportability rules.
+/// Vendor support lifecycle for a Windows version.
 /// Lets callers close branches that are already decided without re-deriving the build → lifecycle
 /// mapping themselves.
 /// </summary>

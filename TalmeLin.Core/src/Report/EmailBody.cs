@@ -5,11 +5,10 @@ namespace TalmeLin.Core.Report;
 
 /// <summary>The email delivery format: subject, HTML part, and plain-text part.</summary>
 /// <remarks>
-/// The email is the delivery format only. <c>spec/03-report.md</c> is explicit: the client who reads
-/// it is trusting the technician, so it lists only what <b>F13</b> already exempts from the
-/// observation catalog, which is identifiers and provenance, and it never shows a hardware count.
-/// Fired observations appear because they are pass or fail checks, which is exactly what F13
-/// permits putting in an email.
+/// The email is the delivery format only. The client who reads it is trusting the technician, so
+/// it lists only what is already exempt from the observation catalog, which is identifiers and
+/// provenance, and it never shows a hardware count. Fired observations appear because they are
+/// pass or fail checks, which may be put in an email.
 /// </remarks>
 public static class EmailBody
 {
@@ -122,7 +121,7 @@ public static class EmailBody
         body.Append("</table>");
     }
 
-    /// <summary>What could not be checked, per <b>F27</b>. Shown in every format, including this one.</summary>
+    /// <summary>What could not be checked. Shown in every format, including this one.</summary>
     private static void AppendNotEvaluated(StringBuilder body, PerformanceReport report)
     {
         // Ordinal ordering keeps the list stable across cultures, so two emails from the same

@@ -1,6 +1,6 @@
 namespace TalmeLin.Core.Sampling;
 
-/// <summary>Which resource a Section 5 usage row measures.</summary>
+/// <summary>Which resource a usage row measures.</summary>
 public enum UsageResource
 {
     /// <summary>Processor time, percent of total time.</summary>
