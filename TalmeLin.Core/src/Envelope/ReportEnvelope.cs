@@ -149,7 +149,7 @@ public sealed class EnvelopeMachine
     public string? ComputerName { get; set; }
 
     /// <summary>
-    /// Memoized DNS host name σ (<c>Win32_ComputerSystem.DNSHostName</c>); reused
+    /// Memoized DNS host name (<c>Win32_ComputerSystem.DNSHostName</c>); reused
     /// verbatim by the Hardware section's identity row, omitted when unknown.
     /// </summary>
     [JsonPropertyName("dns_host_name")]
